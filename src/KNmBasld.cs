@@ -42,9 +42,9 @@ namespace KNmBasldBD
         private void InicializaServer()
         {
             Set_Appserver(g_valueA, g_valueB);
-            // Login result 1 is treated as failure and raised with the server's error text. A
-            // CommunicationException or TimeoutException inside ProgramLogin returns 0, so this
-            // check passes and the retry that follows runs on a channel that may still be down.
+            // Login result 1 is treated as failure and raised with the error text. A
+            // CommunicationException or TimeoutException inside ProgramLogin also returns 1, so a
+            // channel that is still down is raised here with the transport's text.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
                 throw new COMException(g_Txterror);
            
@@ -350,19 +350,18 @@ namespace KNmBasldBD
             }
             catch (CommunicationException ex)
             {
-                // Transport failures during login are not thrown. The caller gets 0 with the
-                // exception text in p_txtError, so a return of 0 alone does not prove a login
-                // succeeded.
+                // Transport failures during login are not thrown. The caller gets 1, as for a
+                // refused login, with the exception text in p_txtError.
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
 
             catch (TimeoutException ex)
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
              }
             catch (Exception ex)
             {
