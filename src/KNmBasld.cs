@@ -57,7 +57,10 @@ namespace KNmBasldBD
             g_valueA = valueA;
             g_valueB = valueB;
             // The service contract requires a session, so a new channel starts a new server
-            // session. That is why every reconnect is followed by a fresh ProgramLogin.
+            // session. That is why every reconnect is followed by a fresh ProgramLogin. The previous
+            // channel, often faulted, is aborted, since nothing uses it again.
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = new ServiceWrapper<IKNmBasldWCF>(valueA, valueB).Channel;
          
 
@@ -83,33 +86,19 @@ namespace KNmBasldBD
                 {
                     throw new COMException(faultEx.Message);
                 }
-                catch (CommunicationException)
+                catch (CommunicationException communicationEx)
                 {
-                    // The retry runs outside the try, so a second failure reaches the COM caller
-                    // as a raw .NET exception, not a COMException. The update is sent again after
-                    // reconnecting, which repeats it on the server if the first attempt had
-                    // already arrived.
+                    // The session is rebuilt for the next call, but the update is not sent again:
+                    // the server may have applied it before the failure.
                     InicializaServer();
 
-                    object result;
-                    result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-
-                    if (result == null)
-                        return DBNull.Value;
-                    else
-                        return result;
+                    throw new COMException(communicationEx.GetType().FullName + Message);
                 }
-                catch (TimeoutException)
+                catch (TimeoutException timeoutEx)
                 {
                     InicializaServer();
 
-                    object result;
-                    result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-
-                    if (result == null)
-                        return DBNull.Value;
-                    else
-                        return result;
+                    throw new COMException(timeoutEx.GetType().FullName + Message);
                 }
                 catch (Exception ex)
                 {
@@ -559,36 +548,19 @@ namespace KNmBasldBD
             {
                 throw new COMException(faultEx.Message);
             }
-            catch (CommunicationException)
+            catch (CommunicationException communicationEx)
             {
-                // The input is cast again here because the locals from the try block are out of
-                // scope. The SQL is sent a second time after the reconnect, so a statement that
-                // already ran before the failure runs twice.
+                // The session is rebuilt for the next call, but the SQL is not sent again: a
+                // statement may already have run on the server before the failure.
                 InicializaServer();
 
-                object[] data_in = (object[])pDataIN;
-
-                object[] data_result;
-
-                int result = com.EjecutarSQL(data_in, out data_result, out pStError);
-
-                pDataOUT = data_result;
-
-                return result;
+                throw new COMException(communicationEx.GetType().FullName + "  " + Message);
             }
-            catch (TimeoutException)
+            catch (TimeoutException timeoutEx)
             {
                 InicializaServer();
 
-                object[] data_in = (object[])pDataIN;
-
-                object[] data_result;
-
-                int result = com.EjecutarSQL(data_in, out data_result, out pStError);
-
-                pDataOUT = data_result;
-
-                return result;
+                throw new COMException(timeoutEx.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

@@ -1,8 +1,11 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
+using System.Threading;
+using System.Threading.Tasks;
 using KNmBasldBD;
 using Xunit;
 
@@ -55,6 +58,22 @@ public class KNmBasldTests : IClassFixture<ServerFixture>
     {
         server.Host.Close();
         server.Host = AppServer.Program.Start(server.Port);
+    }
+
+    /// <summary>
+    /// Runs call on basld with a 200 ms timeout while another client keeps the database busy for
+    /// longer, so the call times out and the server carries it out afterwards.
+    /// </summary>
+    private void TimesOut(KNmBasld basld, Action call)
+    {
+        using (KNmBasld busy = Login())
+        {
+            Task running = Task.Run(() => Sql(busy, "WITH RECURSIVE c(x) AS (SELECT 1 UNION ALL SELECT x + 1 FROM c WHERE x < 5000000) SELECT COUNT(*) FROM c"));
+            Thread.Sleep(300);
+            ((IContextChannel)typeof(KNmBasld).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(basld)).OperationTimeout = TimeSpan.FromMilliseconds(200);
+            Assert.Throws<COMException>(call);
+            running.Wait();
+        }
     }
 
     private static object[] Sql(KNmBasld basld, string sql)
@@ -156,6 +175,8 @@ public class KNmBasldTests : IClassFixture<ServerFixture>
             string error;
             Assert.Equal(1, basld.EjecutarSQL(new object[] { "SELECT * FROM NOEXISTE" }, out rows, out error));
             Assert.Contains("no such table: NOEXISTE", error);
+            TimesOut(basld, () => basld.EjecutarSQL(new object[] { "UPDATE EMPLEADOS SET SALARIO = SALARIO + 1 WHERE CODIGO = 3" }, out rows, out error));
+            Assert.Equal(new object[] { "3100001" }, Sql(basld, "SELECT SALARIO FROM EMPLEADOS WHERE CODIGO = 3"));
         }
     }
 
@@ -199,6 +220,8 @@ public class KNmBasldTests : IClassFixture<ServerFixture>
             Assert.Equal(DBNull.Value, basld.AS_ApplyUpdates("EMPLEADOS", "10\tNueva Persona\t01\t1000000", -1, out errorCount, ref ownerData));
             Assert.Equal(0, errorCount);
             Assert.Equal("Nueva Persona", Nombre(basld, 10));
+            TimesOut(basld, () => basld.AS_ApplyUpdates("EMPLEADOS", "11\tOtra Persona\t02\t900000", -1, out errorCount, ref ownerData));
+            Assert.Equal("Otra Persona", Nombre(basld, 11));
         }
     }
 
