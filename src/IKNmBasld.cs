@@ -15,7 +15,7 @@ namespace KNmBasldBD
         /// This must be called before any other member, because it creates the service channel that
         /// every other method uses.
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
 
         int Generic(object pDataIN, out object pDataOUT);

@@ -21,8 +21,8 @@ namespace KNmBasldBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
 
         string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
@@ -41,7 +41,7 @@ namespace KNmBasldBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             // Login result 1 is treated as failure and raised with the error text. A
             // CommunicationException or TimeoutException inside ProgramLogin also returns 1, so a
             // channel that is still down is raised here with the transport's text.
@@ -52,16 +52,16 @@ namespace KNmBasldBD
 
        
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
             // The service contract requires a session, so a new channel starts a new server
             // session. That is why every reconnect is followed by a fresh ProgramLogin. The previous
             // channel, often faulted, is aborted, since nothing uses it again.
             if (com != null)
                 ((IClientChannel)com).Abort();
-            com = new ServiceWrapper<IKNmBasldWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IKNmBasldWCF>(host, port).Channel;
          
 
         }
