@@ -313,7 +313,7 @@ namespace KNmBasldBD
             }
         }
 
-        #region IKNmBasldWCF Members
+        #region IKNmBasld Members
 
         public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
         {
