@@ -482,9 +482,7 @@ namespace KNmBasldBD
             {
                 object[] data_in = (object[])pDataIN;
 
-                int result = com.GenerarRMT(data_in);
-
-                return result;
+                return com.GenerarRMT(data_in);
             }
             catch (FaultException faultEx)
             {
